@@ -16,7 +16,7 @@ namespace Syvotra {
 
         [STAThread]
         private static void Main() {
-            using (Mutex unica_copia = new Mutex(true, @"Local\Syvotra.Janela", out Boolean nova)) {
+            using (Mutex unicaCopia = new Mutex(true, @"Local\Syvotra.Janela", out Boolean nova)) {
                 if (!nova) {
                     TrazerParaFrente();
                     return;
@@ -26,7 +26,7 @@ namespace Syvotra {
                 Application.SetCompatibleTextRenderingDefault(false);
                 Application.Run(new Janela());
 
-                GC.KeepAlive(unica_copia);
+                GC.KeepAlive(unicaCopia);
             }
         }
 
