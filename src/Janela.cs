@@ -49,7 +49,7 @@ namespace Syvotra {
                 return;
             }
             catch (Exception ex) {
-                MessageBox.Show(this, "Não foi possível abrir o Syvotra.\n\n" + ex.Message, "Syvotra", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(this, "Não foi possível abrir o Syvotra.\n\n" + ex.Message, "Syvotra", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Close();
                 return;
             }
